@@ -1,0 +1,79 @@
+using System;
+using System.Linq;
+using System.Net.Http.Headers;
+using System.Threading;
+using System.Threading.Tasks;
+using Oblatix.ManicTime.Client.Timelines.Messaging;
+using Oblatix.ManicTime.Shared.Helpers;
+using Oblatix.ManicTime.Shared.Json;
+using Oblatix.ManicTime.Plugins.Timelines;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace ClientPlugins.Timelines.ExchangeCalendar
+{
+    public class Office365CalendarService
+    {
+        private readonly Office365Authentication authentication;
+        private readonly Office365Credentials globCredentials;
+        private readonly TimelinesMessageClient timelinesMessageClient;
+
+        public Office365CalendarService(Office365Credentials globCredentials,Office365Authentication authentication, TimelinesMessageClient timelinesMessageClient)
+        {
+            this.globCredentials = globCredentials;
+            this.authentication = authentication;
+            this.timelinesMessageClient = timelinesMessageClient;
+        }
+
+        public async Task<Office365CalendarItem[]> GetCalendarItems(DateTime from, DateTime to, ExchangeCalendarTimeline timeline = null)
+        {
+            await EnsureAuthenticated(timeline).ConfigureAwait(false);
+
+            AuthenticationHeaderValue headerValue = new AuthenticationHeaderValue("Bearer", globCredentials.AccessToken);
+
+            using (var client = new System.Net.Http.HttpClient())
+            {
+                client.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
+                client.DefaultRequestHeaders.Add("X-ClientService-EnableSlowTelemetry", "1");
+                client.DefaultRequestHeaders.Authorization = headerValue;
+                var response = await client.GetAsync($"{Office365Settings.Office365Events}?StartTime={from:yyyy-MM-dd HH:mm}&EndTime={to:yyyy-MM-dd HH:mm}").ConfigureAwait(false);
+
+                var result = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+                if (!response.IsSuccessStatusCode)
+                {
+                    throw new Exception($"Status code: {response.StatusCode}\n, error message: {result}");
+                }
+                var value = JToken.Parse(result)["value"].ToString();
+                var items = JsonConvert.DeserializeObject<Office365CalendarItem[]>(value, JsonSettings.Default);
+                return items;
+            }
+        }
+
+        private async Task EnsureAuthenticated(ExchangeCalendarTimeline timeline)
+        {
+            if (globCredentials.ValidUntilUtc < DateTime.UtcNow.Add(TimeSpan.FromMinutes(5)))
+            {
+                if (globCredentials.SerializedTokenCache == null)
+                {
+                    await this.authentication.AuthenticateAsync().ConfigureAwait(false);
+                }
+                else
+                {
+                    await this.authentication.RefreshTokenSilentlyAsync(false).ConfigureAwait(false);
+                }
+                if (timeline != null) SaveAuth(timeline);
+            }
+        }
+
+        private void SaveAuth(ExchangeCalendarTimeline timeline)
+        {
+            timeline.AccessToken = globCredentials.AccessToken;
+            timeline.ValidUntilUtc = globCredentials.ValidUntilUtc.FormatIso8601();  
+            timeline.SerializedTokenCache = globCredentials.SerializedTokenCache.Select(b => (int)b).ToArray();
+            timeline.SerializedTokenCacheFormat = globCredentials.SerializedTokenCacheFormat;
+
+            var result = timelinesMessageClient.SaveTimeline(timeline, CancellationToken.None).Result;
+            timeline.Timestamp = result.Timestamp;
+        }
+    }
+}

@@ -1,0 +1,6 @@
+internal sealed class HuffmanTrees
+{
+	internal HuffmanNode LiteralTree;
+
+	internal HuffmanNode DistanceTree;
+}
