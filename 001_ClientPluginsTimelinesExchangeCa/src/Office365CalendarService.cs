@@ -3,10 +3,10 @@ using System.Linq;
 using System.Net.Http.Headers;
 using System.Threading;
 using System.Threading.Tasks;
-using Oblatix.ManicTime.Client.Timelines.Messaging;
-using Oblatix.ManicTime.Shared.Helpers;
-using Oblatix.ManicTime.Shared.Json;
-using Oblatix.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Client.Timelines.Messaging;
+using Finkit.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Shared.Json;
+using Finkit.ManicTime.Plugins.Timelines;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

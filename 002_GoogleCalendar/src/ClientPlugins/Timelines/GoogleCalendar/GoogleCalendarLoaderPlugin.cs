@@ -1,18 +1,18 @@
 using ClientPlugins.Timelines.GoogleCalendar.Properties;
 using ClientPlugins.Timelines.GoogleCalendar.Wizard;
-using Oblatix.ManicTime.Client.ActivityTimelines;
-using Oblatix.ManicTime.Client.Plugins;
-using Oblatix.ManicTime.Client.Views;
-using Oblatix.ManicTime.Common;
-using Oblatix.ManicTime.Plugins;
-using Oblatix.ManicTime.Plugins.Activities;
-using Oblatix.ManicTime.Plugins.Timelines;
-using Oblatix.ManicTime.Shared;
-using Oblatix.ManicTime.Shared.Ioc;
-using Oblatix.ManicTime.Shared.ObjectBuilding;
-using Oblatix.ManicTime.Shared.Platforms;
-using Oblatix.ManicTime.Shared.Plugins;
-using Oblatix.ManicTime.Shared.Plugins.ServiceProviders.Manager;
+using Finkit.ManicTime.Client.ActivityTimelines;
+using Finkit.ManicTime.Client.Plugins;
+using Finkit.ManicTime.Client.Views;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Shared;
+using Finkit.ManicTime.Shared.Ioc;
+using Finkit.ManicTime.Shared.ObjectBuilding;
+using Finkit.ManicTime.Shared.Platforms;
+using Finkit.ManicTime.Shared.Plugins;
+using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 
 namespace ClientPlugins.Timelines.GoogleCalendar
 {

@@ -12,7 +12,7 @@ using Google.Apis.Calendar.v3.Data;
 using Google.Apis.Services;
 using Google.Apis.Util.Store;
 using Colors = System.Drawing.Color;
-using Oblatix.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Shared.Helpers;
 
 namespace ClientPlugins.Timelines.GoogleCalendar
 {
