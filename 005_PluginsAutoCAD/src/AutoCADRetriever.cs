@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Runtime.InteropServices;
+using Finkit.ManicTime.Common.Win32.COM;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using ManicTime.Client.Tracker.Win.EventTracking.Publishers.ApplicationTracking.Handlers.DocumentTracking;
 
@@ -17,6 +20,44 @@ namespace Plugins.AutoCAD
             string processName = application.ProcessName;
 
             return string.Equals(processName, "acad", StringComparison.OrdinalIgnoreCase);
+        }
+
+        protected override DocumentInfo GetDocumentInfo(ApplicationInfo application)
+        {
+            try
+            {
+                return knownDocuments[application.WindowTitle] = GetActiveDocument();
+            }
+            catch (COMException ex) when ((uint)ex.ErrorCode == RpcErrorCode)
+            {
+                return knownDocuments.GetValueOrDefault(application.WindowTitle);
+            }
+        }
+
+        private DocumentInfo GetActiveDocument()
+        {
+            dynamic application = null;
+            try
+            {
+                application = MarshalEx.GetActiveObject("AutoCAD.Application");
+
+                dynamic name = ReflectionDynamicWrapperExtension.AsReflectionDynamic(
+                    ReflectionDynamicWrapperExtension.AsReflectionDynamic(application).ActiveDocument).FullName;
+
+                if (string.IsNullOrEmpty(name))
+                    return null;
+                return new DocumentInfo
+                {
+                    DocumentGroupName = Path.GetFileNameWithoutExtension(name),
+                    DocumentName = name,
+                    DocumentType = "AutoCAD",
+                };
+            }
+            finally
+            {
+                if (application != null)
+                    Marshal.FinalReleaseComObject(application);
+            }
         }
     }
 }

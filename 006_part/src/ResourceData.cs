@@ -26,7 +26,7 @@ internal class ResourceData
 
 	public static Array Deserialize(byte[] data)
 	{
-		Stream stream = x.ea(new MemoryStream(data));
+		Stream stream = StreamHelper.Unwrap(new MemoryStream(data));
 		Array array;
 		try
 		{
@@ -70,7 +70,7 @@ internal class ResourceData
 
 		private NumericTable()
 		{
-			Stream stream = x.ea(Assembly.GetExecutingAssembly().GetManifestResourceStream(ResourceData.NumericTable.nameProvider()));
+			Stream stream = StreamHelper.Unwrap(Assembly.GetExecutingAssembly().GetManifestResourceStream(ResourceData.NumericTable.nameProvider()));
 			this.ReadTables(stream);
 		}
 

@@ -34,7 +34,7 @@ internal sealed class StringResources
 
 		private StringTable()
 		{
-			Stream stream = x.ea(Assembly.GetExecutingAssembly().GetManifestResourceStream(StringResources.StringTable.nameDecoder(0)));
+			Stream stream = StreamHelper.Unwrap(Assembly.GetExecutingAssembly().GetManifestResourceStream(StringResources.StringTable.nameDecoder(0)));
 			BinaryReader binaryReader = new BinaryReader(stream);
 			this.entries = new Dictionary<int, string>();
 			long length = stream.Length;

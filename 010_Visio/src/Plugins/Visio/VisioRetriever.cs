@@ -35,6 +35,18 @@ namespace Plugins.Visio
             return string.Equals(application.ProcessName, "Visio", StringComparison.OrdinalIgnoreCase);
         }
 
+        protected override DocumentInfo GetDocumentInfo(ApplicationInfo application)
+        {
+            try
+            {
+                return _cachedApplication[application.WindowTitle] = GetDocumentInfo();
+            }
+            catch (COMException ex) when ((uint)ex.ErrorCode == RPC_E_SERVERCALL_RETRYLATER)
+            {
+                return _cachedApplication.GetValueOrDefault(application.WindowTitle);
+            }
+        }
+
         DocumentInfo GetDocumentInfo()
         {
             DocumentInfo documentInfo = null;

@@ -1,0 +1,39 @@
+using Finkit.ManicTime.Shared.Plugins;
+using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Plugins.Tests;
+
+/// <summary>The parts loaded once, as the example host loads them.</summary>
+public static class TestHost
+{
+    private static readonly Lazy<PluginHost> host = new(() =>
+    {
+        var loaded = new PluginHost();
+        loaded.LoadFrom(AppContext.BaseDirectory, Directory.CreateTempSubdirectory("plugin-tests").FullName);
+        return loaded;
+    });
+
+    public static PluginHost Instance => host.Value;
+
+    public static ApplicationInfo App(string process, int? processId = 7, string title = "title") =>
+        new() { ProcessName = process, ProcessId = processId, WindowTitle = title };
+
+    /// <summary>What the parts log while <paramref name="action"/> runs.</summary>
+    public static string ErrorsWhile(Action action)
+    {
+        var previous = Console.Error;
+        var errors = new StringWriter();
+        Console.SetError(errors);
+        try
+        {
+            action();
+        }
+        finally
+        {
+            Console.SetError(previous);
+        }
+        return errors.ToString();
+    }
+}
