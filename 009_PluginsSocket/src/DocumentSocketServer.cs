@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
 using System.Timers;
 using Finkit.ManicTime.Shared;
 using Finkit.ManicTime.Shared.Helpers;
@@ -48,7 +49,10 @@ public partial class DocumentSocketServer
             timeToLive: lruCacheValueTimeToLive);
 
         ClearExpiredDocuments();
-            
+
+        _webSocketServer = new WebSocketServer(IPAddress.Loopback, Port, false);
+        _webSocketServer.AddWebSocketService<DocumentExtension>("/");
+        _webSocketServer.Start();
     }
 
     public static LruCache<int?, BrowserMessage> DocumentCacheById { get; private set; }

@@ -20,6 +20,8 @@ while ((line = Console.ReadLine()) != null)
                 Console.WriteLine($"plugin: {plugin.GetType().FullName}");
             foreach (var retreiver in host.DocumentRetreivers)
                 Console.WriteLine($"document retriever: {retreiver.GetType().FullName}");
+            foreach (var provider in host.Services.GetAll<IApplicationStatusProvider>())
+                Console.WriteLine($"status provider: {provider.GetType().FullName}");
             break;
         case "document" when words.Length == 4:
             var application = new ApplicationInfo { ProcessName = words[1], ProcessId = int.Parse(words[2]), WindowTitle = words[3] };
@@ -27,6 +29,7 @@ while ((line = Console.ReadLine()) != null)
             Console.WriteLine(document == null
                 ? "no document"
                 : $"group: {document.DocumentGroupName}; name: {document.DocumentName}; type: {document.DocumentType}");
+            Console.WriteLine($"status: {host.GetStatus(new ActiveProcess { ProcessName = words[1], ProcessId = application.ProcessId.Value })}");
             break;
         default:
             Console.WriteLine($"unknown command: {line}");

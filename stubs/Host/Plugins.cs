@@ -166,5 +166,10 @@ namespace Finkit.ManicTime.Shared.Plugins
             }
             return null;
         }
+
+        /// <summary>The first verdict of the status providers, else Normal.</summary>
+        public ApplicationStatus GetStatus(ActiveProcess process) =>
+            Services.GetAll<IApplicationStatusProvider>().Select(p => p.GetApplicationStatus(process, 0)).FirstOrDefault(s => s != null)
+            ?? ApplicationStatus.Normal;
     }
 }

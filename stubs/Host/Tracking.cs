@@ -15,6 +15,24 @@ namespace ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking
         public string DocumentGroupName { get; set; }
         public string DocumentName { get; set; }
         public string DocumentType { get; set; }
+        public string Title { get; set; }
+    }
+
+    public class ActiveProcess
+    {
+        public string ProcessName { get; set; }
+        public int ProcessId { get; set; }
+    }
+
+    public enum ApplicationStatus
+    {
+        Normal,
+        Private
+    }
+
+    public interface IApplicationStatusProvider
+    {
+        ApplicationStatus? GetApplicationStatus(ActiveProcess process, nint windowHandle);
     }
 
     public interface IDocumentRetreiver

@@ -10,12 +10,19 @@ public static class TestHost
 {
     private static readonly Lazy<PluginHost> host = new(() =>
     {
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        SocketPort = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        Environment.SetEnvironmentVariable("PLUGINS_SOCKET_PORT", SocketPort.ToString());
         var loaded = new PluginHost();
         loaded.LoadFrom(AppContext.BaseDirectory, Directory.CreateTempSubdirectory("plugin-tests").FullName);
         return loaded;
     });
 
     public static PluginHost Instance => host.Value;
+
+    public static int SocketPort { get; private set; }
 
     public static ApplicationInfo App(string process, int? processId = 7, string title = "title") =>
         new() { ProcessName = process, ProcessId = processId, WindowTitle = title };
