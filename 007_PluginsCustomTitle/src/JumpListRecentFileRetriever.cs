@@ -6,6 +6,7 @@ using System.Text;
 using JumpList;
 using JumpList.Automatic;
 using Finkit.ManicTime.Shared;
+using Finkit.ManicTime.Shared.Logging;
 
 namespace Plugins.CustomTitle
 {
@@ -34,6 +35,33 @@ namespace Plugins.CustomTitle
 			if (enabled)
 			{
 				RegisterEncodingProvider();
+			}
+		}
+
+		/// <summary>
+		/// Finds the full path of the file <paramref name="title"/> names in the jump list the process used last, else in all of them.
+		/// </summary>
+		/// <returns>Whether the jump lists could be read, and the path found (or null).</returns>
+		public (bool hadDocument, string actualFilePath) GetRecentFilePathDocument(string title, int processId)
+		{
+			try
+			{
+				lock (syncRoot)
+				{
+					var current = GetCachedDestination(processId);
+					var (appId, path, _) = current != null ? Retrieve(current, title) : Retrieve(title);
+					if (appId != null)
+					{
+						destinationKeyCache[processId] = appId;
+					}
+
+					return (true, path);
+				}
+			}
+			catch (Exception ex)
+			{
+				ApplicationLog.WriteError(ex);
+				return (false, null);
 			}
 		}
 

@@ -1,8 +1,10 @@
 // Stand-in for the host program: shared helpers.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading;
 
 namespace Finkit.ManicTime.Shared
 {
@@ -91,6 +93,29 @@ namespace Finkit.ManicTime.Shared.Helpers
         {
             var match = UrlPattern.Match(text ?? "");
             return match.Success && Uri.TryCreate(match.Value, UriKind.Absolute, out var url) ? url : null;
+        }
+    }
+}
+
+namespace Finkit.ManicTime.Shared.Helpers
+{
+    public static class IOHelper
+    {
+        /// <summary>Runs <paramref name="action"/>, trying again a few times while the file is in use.</summary>
+        public static void PerformIOActionWithRetry(Action action)
+        {
+            for (var attempt = 1; ; attempt++)
+            {
+                try
+                {
+                    action();
+                    return;
+                }
+                catch (IOException) when (attempt < 3)
+                {
+                    Thread.Sleep(100);
+                }
+            }
         }
     }
 }

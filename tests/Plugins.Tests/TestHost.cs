@@ -15,8 +15,10 @@ public static class TestHost
         SocketPort = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
         Environment.SetEnvironmentVariable("PLUGINS_SOCKET_PORT", SocketPort.ToString());
+        // Part 007's per-user folder lies under the Internet cache, which has no path here: the working directory.
+        Environment.CurrentDirectory = Directory.CreateTempSubdirectory("plugin-tests").FullName;
         var loaded = new PluginHost();
-        loaded.LoadFrom(AppContext.BaseDirectory, Directory.CreateTempSubdirectory("plugin-tests").FullName);
+        loaded.LoadFrom(AppContext.BaseDirectory, Environment.CurrentDirectory);
         return loaded;
     });
 
