@@ -61,20 +61,20 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                         a.EndTime = item.EndTime;
                         a.Group = timelineEntityFactory.Create<Group>(currentTimeline).With(
                             b => { b.Id = item.Subject; });
-                        a.Payload = PluginConstants.ExchangeCalendarSensor;
+                        a.Payload = ExchangeCalendarLoaderPluginConstants.ExchangeCalendarSensor;
                         a.Attributes = null;
                         a.SetStringAttributes(
                             new[]
                             {
-                                new StringAttributeKey(PluginConstants.ExchangeCalendarSensor,
+                                new StringAttributeKey(ExchangeCalendarLoaderPluginConstants.ExchangeCalendarSensor,
                                     globalAppSettings.CurrentUsername),
-                                new StringAttributeKey(PluginConstants.SubjectAttribute, item.Subject),
-                                new StringAttributeKey(PluginConstants.LocationAttribute, item.Location),
-                                new StringAttributeKey(PluginConstants.ParticipantsAttribute,
+                                new StringAttributeKey(ExchangeCalendarLoaderPluginConstants.SubjectAttribute, item.Subject),
+                                new StringAttributeKey(ExchangeCalendarLoaderPluginConstants.LocationAttribute, item.Location),
+                                new StringAttributeKey(ExchangeCalendarLoaderPluginConstants.ParticipantsAttribute,
                                     office365CalenderService.GetParticipants(item.Optional)),
-                                new StringAttributeKey(PluginConstants.ResourcesAttribute,
+                                new StringAttributeKey(ExchangeCalendarLoaderPluginConstants.ResourcesAttribute,
                                     office365CalenderService.GetResources(item.Optional)),
-                                new StringAttributeKey(PluginConstants.CategoriesAttribute,
+                                new StringAttributeKey(ExchangeCalendarLoaderPluginConstants.CategoriesAttribute,
                                     string.Join(", ", item.Optional.Categories))
                             });
                     });

@@ -23,8 +23,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 			{
 				if (timeline.Properties.TryGetValue("password", out var password))
 				{
-					var calendarItems = LegacyApi.ExchangeCalendarService.GetCalendarItems((string)password,
-						decryptPassword((string)username), from, to);
+					var calendarItems = LegacyApi.ExchangeCalendarService.GetCalendarItems((string)username,
+						decryptPassword((string)password), from, to);
 
 					return ToActivities(getNewActivity, getNewGroup, calendarItems.ToArray(), from, to, dayStartShift);
 				}

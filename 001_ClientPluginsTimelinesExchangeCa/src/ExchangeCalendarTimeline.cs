@@ -2,7 +2,6 @@ using System.Collections.Concurrent;
 using System.Xml.Serialization;
 
 using Finkit.ManicTime.Plugins.Timelines;
-using Finkit.ManicTime.Shared.Timelines;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar
 {

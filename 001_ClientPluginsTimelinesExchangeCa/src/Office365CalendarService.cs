@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http.Headers;
 using System.Threading;
@@ -47,6 +48,42 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 var items = JsonConvert.DeserializeObject<Office365CalendarItem[]>(value, JsonSettings.Default);
                 return items;
             }
+        }
+
+        /// <summary>The events in the range, most recently changed first.</summary>
+        public IEnumerable<Office365Appointment> GetAppointmentsSortedByUpdateDate(Office365Credentials service, DateTime from, DateTime to, ExchangeCalendarTimeline timeline)
+        {
+            return GetCalendarItems(from, to, timeline).Result
+                .OrderByDescending(item => item.lastModifiedDateTime)
+                .Select(item => new Office365Appointment
+                {
+                    StartTime = item.start.dateTime.ToLocalTime(),
+                    EndTime = item.end.dateTime.ToLocalTime(),
+                    Subject = item.subject,
+                    Location = item.location?.displayName,
+                    Optional = new Office365AppointmentOptional
+                    {
+                        Categories = item.categories ?? new List<string>(),
+                        Attendees = item.attendees ?? new List<Office365Attendee>()
+                    }
+                });
+        }
+
+        public string GetParticipants(Office365AppointmentOptional optional)
+        {
+            return JoinAttendees(optional.Attendees.Where(a => a.type != ResourceAttendeeType));
+        }
+
+        public string GetResources(Office365AppointmentOptional optional)
+        {
+            return JoinAttendees(optional.Attendees.Where(a => a.type == ResourceAttendeeType));
+        }
+
+        private const string ResourceAttendeeType = "resource";
+
+        private static string JoinAttendees(IEnumerable<Office365Attendee> attendees)
+        {
+            return string.Join(", ", attendees.Select(a => a.emailAddress?.name ?? a.emailAddress?.address));
         }
 
         private async Task EnsureAuthenticated(ExchangeCalendarTimeline timeline)

@@ -4,10 +4,27 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.ComponentModel;
+using System.Threading;
+using System.Threading.Tasks;
+using Finkit.ManicTime.Client.ActivityTimelines;
+using Finkit.ManicTime.Client.Plugins;
+using Finkit.ManicTime.Client.Timelines.Messaging;
+using Finkit.ManicTime.Client.Views;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Common.Core;
+using Finkit.ManicTime.Common.Servers.Repositories;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.DayStartShift;
 using Finkit.ManicTime.Shared.Ioc;
 using Finkit.ManicTime.Shared.Logging;
 using Finkit.ManicTime.Shared.ObjectBuilding;
+using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+using Newtonsoft.Json.Linq;
 
 namespace Finkit.ManicTime.Shared.Ioc
 {
@@ -101,7 +118,17 @@ namespace Finkit.ManicTime.Shared.Plugins
             Services.RegisterInstance<IServiceRegistry>(Services);
             Services.RegisterInstance<IServiceLocator>(Services);
             Services.RegisterInstance<IObjectBuilder>(Services);
+            Services.RegisterInstance<ITimelineTypeRegistry>(Timelines);
+            Services.RegisterInstance<ISourceTypeRegistry>(Timelines);
+            Services.RegisterInstance<ITimelineEntityFactory>(Timelines);
+            Services.RegisterInstance<ITimelineFactory>(Timelines);
+            Services.RegisterInstance<ITranslator>(new Translator());
+            Services.RegisterInstance<IPE>(new PE());
+            Services.RegisterInstance(new GlobalAppSettings());
+            Services.RegisterInstance(new TimelinesMessageClient());
         }
+
+        public TimelineRegistry Timelines { get; } = new TimelineRegistry();
 
         public ServiceContainer Services { get; } = new ServiceContainer();
 
@@ -166,6 +193,52 @@ namespace Finkit.ManicTime.Shared.Plugins
             }
             return null;
         }
+
+        /// <summary>A timeline from JSON: its type name, key, display name and properties.</summary>
+        public Timeline ReadTimeline(string json)
+        {
+            var description = JObject.Parse(json);
+            var timeline = Timelines.Create((string)description["type"], null);
+            timeline.TimelineKey = (string)description["key"];
+            timeline.DisplayName = (string)description["displayName"] ?? timeline.DisplayName;
+            foreach (var property in (JObject)description["properties"] ?? new JObject())
+                timeline.Properties[property.Key] = property.Value is JValue value ? value.Value : property.Value;
+            return timeline;
+        }
+
+        /// <summary>Opens the timeline's wizard page on it and waits until its properties stop changing.</summary>
+        public WizardModel<TimelineEditorWizardState> EditTimeline(Timeline timeline)
+        {
+            var wizard = Timelines.WizardFactories[timeline.TimelineType.Name]();
+            var lastChange = DateTime.UtcNow;
+            wizard.PropertyChanged += (_, _) => lastChange = DateTime.UtcNow;
+            wizard.State = new TimelineEditorWizardState { EditedTimeline = timeline };
+            wizard.OnViewLoaded(false);
+            for (var waited = 0; waited < 150 && DateTime.UtcNow - lastChange < TimeSpan.FromSeconds(1); waited++)
+                Thread.Sleep(100);
+            return wizard;
+        }
+
+        /// <summary>The day view's activities of the timeline, once its loader reports them; none if it reports nothing within 10 seconds.</summary>
+        public Activity[] LoadDayView(Timeline timeline, DateTime from, DateTime to)
+        {
+            var loaded = new TaskCompletionSource<Activity[]>();
+            Timelines.DayViewLoaders[timeline.TimelineType.Name].BeginLoad(new Dictionary<Timeline, object> { [timeline] = timeline.Timestamp }, from, to,
+                (results, error) =>
+                {
+                    if (error != null)
+                        loaded.TrySetException(error);
+                    else if (results.TryGetValue(timeline, out var result) && result != null)
+                        loaded.TrySetResult(result.Activities);
+                });
+            return loaded.Task.Wait(TimeSpan.FromSeconds(10)) ? loaded.Task.Result : new Activity[0];
+        }
+
+        /// <summary>The activity fetcher's activities of the timeline from day <paramref name="from"/> to day <paramref name="to"/>.</summary>
+        public Activity[] Search(Timeline timeline, DateTime from, DateTime to) =>
+            Timelines.ActivityFetchers[timeline.TimelineType.Name]
+                .Enumerate(timeline, from.FromUnshiftedDateTime(), to.FromUnshiftedDateTime(), "", false)
+                .ToArray();
 
         /// <summary>The first verdict of the status providers, else Normal.</summary>
         public ApplicationStatus GetStatus(ActiveProcess process) =>

@@ -1,0 +1,39 @@
+using System;
+using System.Linq;
+using Finkit.ManicTime.Shared.Helpers;
+
+namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
+{
+	public partial class AddExchangeCalendarSourceTimelineViewModel
+	{
+		/// <summary>Once sign-in succeeded, creates or updates the timeline with this page's values and the signed-in token.</summary>
+		private bool IsEntryValid()
+		{
+			if (!IsAuthSuccess)
+			{
+				return false;
+			}
+
+			var timeline = (ExchangeCalendarTimeline)(base.State.EditedTimeline ?? _timelineFactory.Create(
+				ExchangeCalendarLoaderPluginConstants.SourceTypeName, typeof(ExchangeCalendarTimeline).Assembly.GetName().Name));
+			timeline.DisplayName = Title;
+			timeline.UpdateInterval = TimeSpan.FromSeconds(int.Parse(UpdateInterval));
+			timeline.Color = GetTimelineColor();
+			timeline.AccessToken = _credentials.AccessToken;
+			timeline.ValidUntilUtc = _credentials.ValidUntilUtc.FormatIso8601();
+			timeline.SerializedTokenCache = _credentials.SerializedTokenCache?.Select(b => (int)b).ToArray();
+			timeline.SerializedTokenCacheFormat = _credentials.SerializedTokenCacheFormat;
+
+			if (base.State.EditedTimeline == null)
+			{
+				base.State.AddTimeline(timeline);
+			}
+			else
+			{
+				base.State.UpdateTimeline(timeline);
+			}
+
+			return true;
+		}
+	}
+}
