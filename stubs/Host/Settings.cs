@@ -1,6 +1,9 @@
 // Stand-in for the host program: settings, translation, time and other services the parts ask for.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
+using System.Resources;
 using System.Threading;
 using Newtonsoft.Json;
 
@@ -91,6 +94,24 @@ namespace Finkit.ManicTime.Shared.Helpers
         public static int RgbValuesToColor(byte red, byte green, byte blue) => red << 16 | green << 8 | blue;
     }
 
+    public static class EnumerableHelper
+    {
+        public static void Each<T>(IEnumerable<T> items, Action<T> action)
+        {
+            foreach (var item in items)
+                action(item);
+        }
+    }
+
+    public static class ColorStringExtensions
+    {
+        /// <summary>"#rrggbb" as 0xrrggbb.</summary>
+        public static int ToRgb(this string color) => int.Parse(color.TrimStart('#'), NumberStyles.HexNumber) & 0xFFFFFF;
+
+        /// <summary>"#rrggbb" as an opaque 0xffrrggbb.</summary>
+        public static int ToArgb(this string color) => unchecked((int)0xFF000000) | color.ToRgb();
+    }
+
     public static class DateTimeFormatExtensions
     {
         public static string FormatIso8601(this DateTimeOffset time) => time.ToString("o", CultureInfo.InvariantCulture);
@@ -102,6 +123,7 @@ namespace Finkit.ManicTime.Common
     public interface ITranslator
     {
         string GetTranslation(string text);
+        string GetTranslation(Type resources);
     }
 
     /// <summary>"[trans:Key]Text" gives Text; the stand-in has no other languages.</summary>
@@ -109,6 +131,9 @@ namespace Finkit.ManicTime.Common
     {
         public string GetTranslation(string text) =>
             text != null && text.StartsWith("[trans:") && text.IndexOf(']') is var end && end > 0 ? text.Substring(end + 1) : text;
+
+        /// <summary>The "Description" string of a part's resources.</summary>
+        public string GetTranslation(Type resources) => new ResourceManager(resources).GetString("Description");
     }
 
     public static class WebTopics
@@ -138,5 +163,29 @@ namespace Finkit.ManicTime.Common.Servers.Repositories
 
     public class PE : IPE
     {
+    }
+}
+
+namespace Finkit.ManicTime.Shared.Platforms
+{
+    public static class ResourceDirs
+    {
+        public static string GetImagesDirWithTrailingSlash() => Path.Combine(AppContext.BaseDirectory, "Images") + Path.DirectorySeparatorChar;
+    }
+}
+
+namespace BusinessLogic
+{
+    /// <summary>The host's Google sign-in client and API address: settings GOOGLE_CALENDAR_CLIENT_ID, _CLIENT_SECRET, _BASE_URI.</summary>
+    public static class GoogleCalendarSettings
+    {
+        public static string ClientId => Environment.GetEnvironmentVariable("GOOGLE_CALENDAR_CLIENT_ID") ?? "";
+        public static string ClientSecret => Environment.GetEnvironmentVariable("GOOGLE_CALENDAR_CLIENT_SECRET") ?? "";
+        public static string BaseUri => Environment.GetEnvironmentVariable("GOOGLE_CALENDAR_BASE_URI") ?? "https://www.googleapis.com/calendar/v3/";
+    }
+
+    public static class Client
+    {
+        public static string Name => Environment.GetEnvironmentVariable("CLIENT_NAME") ?? "ClientPlugins";
     }
 }

@@ -15,6 +15,8 @@ public static class TestHost
         SocketPort = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
         Environment.SetEnvironmentVariable("PLUGINS_SOCKET_PORT", SocketPort.ToString());
+        Environment.SetEnvironmentVariable("GOOGLE_CALENDAR_CLIENT_ID", "client-1");
+        Environment.SetEnvironmentVariable("GOOGLE_CALENDAR_CLIENT_SECRET", "secret-1");
         // Part 007's per-user folder lies under the Internet cache, which has no path here: the working directory.
         Environment.CurrentDirectory = Directory.CreateTempSubdirectory("plugin-tests").FullName;
         var loaded = new PluginHost();

@@ -12,6 +12,7 @@ public static class TestServices
         app.StartAsync().Wait();
         var url = app.Urls.First();
         Environment.SetEnvironmentVariable("OFFICE365_EVENTS_URL", url + "/office365/events");
+        Environment.SetEnvironmentVariable("GOOGLE_CALENDAR_BASE_URI", url + "/google/calendar/v3/");
         return url;
     });
 

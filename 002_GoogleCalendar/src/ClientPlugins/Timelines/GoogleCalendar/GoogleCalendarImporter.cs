@@ -6,7 +6,6 @@ using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Groups;
 using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.DayStartShift;
-using Finkit.ManicTime.Shared.Threading;
 
 namespace ClientPlugins.Timelines.GoogleCalendar;
 
@@ -44,9 +43,9 @@ public class GoogleCalendarImporter
                     {
                         if (_.IsAllDay)
                             return true;
-                        if (_.StartTime.FromUnshiftedDateTime() > from.AsStartDate(dayStartShiftTimeSpan))
+                        if (_.StartTime.FromUnshiftedDateTime() > to.AsStartDate(dayStartShiftTimeSpan))
                             return false;
-                        if (_.EndTime.FromUnshiftedDateTime() < to.AsStartDate(dayStartShiftTimeSpan))
+                        if (_.EndTime.FromUnshiftedDateTime() < from.AsStartDate(dayStartShiftTimeSpan))
                             return false;
                         return true;
                     })

@@ -39,7 +39,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             var service = new CalendarService(new BaseClientService.Initializer
             {
                 HttpClientInitializer = credentials,
-                ApplicationName = BusinessLogic.Client.Name
+                ApplicationName = BusinessLogic.Client.Name,
+                BaseUri = BusinessLogic.GoogleCalendarSettings.BaseUri
             });
 
             var colors = await service.Colors.Get().ExecuteAsync();
@@ -80,7 +81,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             var service = new CalendarService(new BaseClientService.Initializer
             {
                 HttpClientInitializer = credentials,
-                ApplicationName = BusinessLogic.Client.Name
+                ApplicationName = BusinessLogic.Client.Name,
+                BaseUri = BusinessLogic.GoogleCalendarSettings.BaseUri
             });
 
             var calenderList = await service.CalendarList.List().ExecuteAsync();
@@ -126,7 +128,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 var service = new CalendarService(new BaseClientService.Initializer
                 {
                     HttpClientInitializer = credentials,
-                    ApplicationName = BusinessLogic.Client.Name
+                    ApplicationName = BusinessLogic.Client.Name,
+                BaseUri = BusinessLogic.GoogleCalendarSettings.BaseUri
                 });
 
                 var calenderList = await service.CalendarList.List().ExecuteAsync();
@@ -144,7 +147,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
         {
             return new GoogleCalendarListItem
             {
-                IsChecked = false,
+                IsChecked = true,
                 Summary = entry.Summary,
                 Id = entry.Id,
                 Description = entry.Description,

@@ -5,6 +5,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 {
     public class GoogleCalendarTimeline : Timeline
     {
+        public const string SourceType = GoogleCalendarLoaderPlugin.SourceTypeName;
+
         public int GroupColor
         {
             get => GetPropertyValueOrDefault<int>(nameof(GroupColor));

@@ -1,0 +1,7 @@
+namespace ClientPlugins.Timelines.GoogleCalendar
+{
+    public static class GoogleCalendarPluginInfo
+    {
+        public const string PluginId = "ClientPlugins.Timelines.GoogleCalendar";
+    }
+}
