@@ -30,6 +30,12 @@ namespace Finkit.ManicTime.Common.Win32.COM
                 return true;
             }
 
+            public override bool TrySetMember(SetMemberBinder binder, object value)
+            {
+                target.GetType().InvokeMember(binder.Name, BindingFlags.SetProperty, null, target, new[] { value });
+                return true;
+            }
+
             public override bool TryInvokeMember(InvokeMemberBinder binder, object[] args, out object result)
             {
                 result = Unwrap(target.GetType().InvokeMember(binder.Name, BindingFlags.InvokeMethod, null, target, args));
