@@ -62,5 +62,9 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         /// <summary>The calendar events address: setting OFFICE365_EVENTS_URL, default the Outlook REST calendar view.</summary>
         public static string Office365Events =>
             Environment.GetEnvironmentVariable("OFFICE365_EVENTS_URL") ?? "https://outlook.office.com/api/v2.0/me/calendarview";
+
+        /// <summary>The Exchange Web Services address: setting EXCHANGE_WEB_SERVICES_URL, default Office 365's.</summary>
+        public static string ExchangeWebServices =>
+            Environment.GetEnvironmentVariable("EXCHANGE_WEB_SERVICES_URL") ?? "https://outlook.office365.com/EWS/Exchange.asmx";
     }
 }

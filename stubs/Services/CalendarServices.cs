@@ -1,7 +1,9 @@
-// Stand-in for the remote calendar services the parts call: the Office 365 calendar events endpoint and the
-// Google Calendar API (colours, calendar list, events).
+// Stand-in for the remote calendar services the parts call: the Office 365 calendar events endpoint, the
+// Google Calendar API (colours, calendar list, events) and Exchange Web Services FindItem (calendar view).
 // It serves the events of the JSON file the caller gives it, filtered by each request's own range.
+using System.Text;
 using System.Text.Json.Nodes;
+using System.Xml.Linq;
 
 namespace Services;
 
@@ -14,6 +16,7 @@ public static class CalendarServices
     {
         var builder = WebApplication.CreateSlimBuilder(args);
         builder.Logging.SetMinimumLevel(LogLevel.Warning);
+        builder.WebHost.UseKestrelHttpsConfiguration();
         var app = builder.Build();
         JsonNode Calendar() => JsonNode.Parse(File.ReadAllText(eventsFile));
 
@@ -43,8 +46,45 @@ public static class CalendarServices
             return Results.Json(new JsonObject { ["items"] = new JsonArray(events.ToArray()) });
         });
 
+        // Exchange Web Services FindItem over a calendar view, SOAP 1.1, with basic authentication.
+        app.MapPost("/EWS/Exchange.asmx", async (HttpRequest request) =>
+        {
+            var exchange = Calendar()["exchange"];
+            var credentials = Encoding.UTF8.GetBytes($"{exchange["user"]}:{exchange["password"]}");
+            if (request.Headers.Authorization.ToString() != "Basic " + Convert.ToBase64String(credentials))
+            {
+                request.HttpContext.Response.Headers.WWWAuthenticate = "Basic realm=\"Exchange\"";
+                return Results.Unauthorized();
+            }
+            var view = (await XDocument.LoadAsync(request.Body, LoadOptions.None, default)).Descendants().First(e => e.Name.LocalName == "CalendarView");
+            var (from, to) = ((DateTime)view.Attribute("StartDate"), (DateTime)view.Attribute("EndDate"));
+            var items = exchange["items"].AsArray().Where(i => Overlaps((DateTime)i["Start"], (DateTime)i["End"], from, to));
+            return Results.Text(FindItemResponse(items).ToString(), "text/xml; charset=utf-8");
+        });
+
         return app;
     }
+
+    private static readonly XNamespace Soap = "http://schemas.xmlsoap.org/soap/envelope/";
+    private static readonly XNamespace Messages = "http://schemas.microsoft.com/exchange/services/2006/messages";
+    private static readonly XNamespace Types = "http://schemas.microsoft.com/exchange/services/2006/types";
+
+    private static XDocument FindItemResponse(IEnumerable<JsonNode> items) =>
+        new(new XElement(Soap + "Envelope", new XElement(Soap + "Body",
+            new XElement(Messages + "FindItemResponse", new XAttribute(XNamespace.Xmlns + "m", Messages), new XAttribute(XNamespace.Xmlns + "t", Types),
+                new XElement(Messages + "ResponseMessages",
+                    new XElement(Messages + "FindItemResponseMessage", new XAttribute("ResponseClass", "Success"),
+                        new XElement(Messages + "ResponseCode", "NoError"),
+                        new XElement(Messages + "RootFolder",
+                            new XElement(Types + "Items", items.Select(item =>
+                                new XElement(Types + "CalendarItem",
+                                    new XElement(Types + "ItemId", new XAttribute("Id", (string)item["Id"])),
+                                    new XElement(Types + "Subject", (string)item["Subject"]),
+                                    new XElement(Types + "Categories", item["Categories"]?.AsArray().Select(c => new XElement(Types + "String", (string)c))),
+                                    new XElement(Types + "Start", (string)item["Start"]),
+                                    new XElement(Types + "End", (string)item["End"]),
+                                    new XElement(Types + "IsAllDayEvent", (bool)item["IsAllDayEvent"] ? "true" : "false"),
+                                    new XElement(Types + "Location", (string)item["Location"])))))))))));
 
     /// <summary>An event's start or end: a dateTime, or the date of an all-day event.</summary>
     private static DateTime GoogleTime(JsonNode time) => (DateTime)(time["dateTime"] ?? time["date"]);

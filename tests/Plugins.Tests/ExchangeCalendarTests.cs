@@ -42,7 +42,16 @@ public class ExchangeCalendarTests
 
     private static Activity[] Import(ExchangeCalendarTimeline timeline, DateTime from, DateTime to) =>
         ExchangeCalendarImporter.GetEvents(timeline, () => new Group(), () => new Activity(), from, to,
-            Instance.Services.GetInstance<Office365CalendarService>(), password => password, TimeSpan.Zero);
+            Instance.Services.GetInstance<Office365CalendarService>(), password => Encoding.UTF8.GetString(Convert.FromBase64String(password)), TimeSpan.Zero);
+
+    /// <summary>A timeline for Exchange Web Services: the user name and the password as the host stores it (here Base64).</summary>
+    private static ExchangeCalendarTimeline ExchangeWebServicesTimeline(string password)
+    {
+        _ = TestServices.Address;
+        var storedPassword = Convert.ToBase64String(Encoding.UTF8.GetBytes(password));
+        return (ExchangeCalendarTimeline)Instance.ReadTimeline(
+            $"{{\"type\":\"ManicTime/ExchangeCalendar\",\"key\":\"ews\",\"properties\":{{\"username\":\"alice\",\"password\":\"{storedPassword}\"}}}}");
+    }
 
     [Fact]
     public void DayViewGivesTheDaysEventsWithTheirAttributes()
@@ -91,5 +100,22 @@ public class ExchangeCalendarTests
         host.Load(typeof(ExchangeCalendarLoaderPlugin).Assembly, Directory.CreateTempSubdirectory().FullName);
 
         Assert.Empty(host.Search(host.ReadTimeline(TimelineJson(withToken: true)), March2, March3));
+    }
+
+    [Fact]
+    public void ImporterReadsTheDaysItemsFromExchangeWebServicesWithUserNameAndPassword()
+    {
+        var activities = Import(ExchangeWebServicesTimeline("s3cret"), March2, March3);
+
+        Assert.Equal(new[] { ("Budget [Room 3] {Finance}", March2.AddHours(8), March2.AddHours(9), true), ("Conference", March2, March3, false) },
+            activities.Select(a => (a.DisplayName, a.StartTime, a.EndTime, a.IsActive)));
+    }
+
+    [Fact]
+    public void WrongPasswordGivesTheServicesRefusal()
+    {
+        var refusal = Assert.ThrowsAny<Exception>(() => Import(ExchangeWebServicesTimeline("wrong"), March2, March3));
+
+        Assert.Contains("unauthorized", refusal.Message, StringComparison.OrdinalIgnoreCase);
     }
 }

@@ -12,7 +12,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.LegacyApi
         {
             #region Create Exchange service endpoints
 
-            var endpointRequestor = new Uri("https://outlook.office365.com/EWS/Exchange.asmx");
+            var endpointRequestor = new Uri(Office365Settings.ExchangeWebServices);
             var serviceBinding = new BasicHttpBinding() { Security = { Mode = BasicHttpSecurityMode.Transport, Transport = { ClientCredentialType = HttpClientCredentialType.Basic } } };
             var ewsRequestor = new EndpointAddress(endpointRequestor);
             var client = new ExchangeServicePortTypeClient(serviceBinding, ewsRequestor);
