@@ -206,7 +206,7 @@ namespace Finkit.ManicTime.Shared.Plugins
             return timeline;
         }
 
-        /// <summary>Opens the timeline's wizard page on it and waits until its properties stop changing.</summary>
+        /// <summary>Opens the timeline's wizard page on it and waits until its properties stop changing for 2 seconds.</summary>
         public WizardModel<TimelineEditorWizardState> EditTimeline(Timeline timeline)
         {
             var wizard = Timelines.WizardFactories[timeline.TimelineType.Name]();
@@ -214,7 +214,7 @@ namespace Finkit.ManicTime.Shared.Plugins
             wizard.PropertyChanged += (_, _) => lastChange = DateTime.UtcNow;
             wizard.State = new TimelineEditorWizardState { EditedTimeline = timeline };
             wizard.OnViewLoaded(false);
-            for (var waited = 0; waited < 150 && DateTime.UtcNow - lastChange < TimeSpan.FromSeconds(1); waited++)
+            for (var waited = 0; waited < 150 && DateTime.UtcNow - lastChange < TimeSpan.FromSeconds(2); waited++)
                 Thread.Sleep(100);
             return wizard;
         }

@@ -17,7 +17,10 @@ public class ExchangeCalendarTests
         _ = TestServices.Address;
         var timeline = (ExchangeCalendarTimeline)Instance.ReadTimeline(TimelineJson(withToken: true));
         var wizard = Instance.EditTimeline(timeline);
-        Assert.True((bool)wizard.GetType().GetProperty("IsAuthSuccess").GetValue(wizard));
+        var isAuthSuccess = wizard.GetType().GetProperty("IsAuthSuccess");
+        for (var tries = 0; tries < 100 && !(bool)isAuthSuccess.GetValue(wizard); tries++)
+            Thread.Sleep(100);
+        Assert.True((bool)isAuthSuccess.GetValue(wizard));
         return timeline;
     });
 

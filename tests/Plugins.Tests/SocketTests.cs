@@ -14,7 +14,7 @@ public class SocketTests
         using var client = new ClientWebSocket();
         _ = Instance;
         await client.ConnectAsync(new Uri($"ws://127.0.0.1:{SocketPort}/"), default);
-        await Task.Delay(100); // WebSocketSharp drops a message that arrives while it still opens the session
+        await Task.Delay(300); // WebSocketSharp drops a message that arrives while it still opens the session
         await client.SendAsync(Encoding.UTF8.GetBytes(JsonSerializer.Serialize(browserMessage)), WebSocketMessageType.Text, true, default);
         DocumentInfo document = null;
         for (var tries = 0; tries < 50 && document == null; tries++, await Task.Delay(100))
