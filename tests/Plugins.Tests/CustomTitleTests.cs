@@ -87,6 +87,20 @@ public class CustomTitleTests
         Assert.Equal(("plan.txt", "/work/plan.txt"), (document.DocumentGroupName, document.DocumentName));
     }
 
+    [Fact]
+    public void TitleResultIsKeptForTheWindowOnceTheJumpListTriesAreUsedUp()
+    {
+        var source = Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(SettingsFile), "Source")).FullName;
+        var window = App("notepad", 9, "notes.txt - Notepad");
+        for (var tries = 0; tries < 3; tries++)
+            Assert.Equal("notes.txt", Find(window).DocumentName);
+
+        WriteJumpList(Path.Combine(source, "0123456789abcdef.automaticDestinations-ms"), "/work/notes.txt");
+
+        Assert.Equal("notes.txt", Find(window).DocumentName);
+        Assert.Equal("/work/notes.txt", Find(App("notepad", 10, "notes.txt - Notepad")).DocumentName);
+    }
+
     /// <summary>A jump list as Windows 10 writes it: a compound file whose DestList stream lists the recent files.</summary>
     private static void WriteJumpList(string path, params string[] recentFiles)
     {
