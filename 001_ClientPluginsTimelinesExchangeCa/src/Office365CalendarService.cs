@@ -104,10 +104,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
         private void SaveAuth(ExchangeCalendarTimeline timeline)
         {
-            timeline.AccessToken = globCredentials.AccessToken;
-            timeline.ValidUntilUtc = globCredentials.ValidUntilUtc.FormatIso8601();  
-            timeline.SerializedTokenCache = globCredentials.SerializedTokenCache.Select(b => (int)b).ToArray();
-            timeline.SerializedTokenCacheFormat = globCredentials.SerializedTokenCacheFormat;
+            globCredentials.SetTimelineOptions(timeline);
 
             var result = timelinesMessageClient.SaveTimeline(timeline, CancellationToken.None).Result;
             timeline.Timestamp = result.Timestamp;

@@ -1,6 +1,7 @@
 using System;
 using Microsoft.Identity.Client;
 using System.Linq;
+using Finkit.ManicTime.Shared.Helpers;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar
 {
@@ -40,6 +41,14 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             this.AccessToken = timeline.AccessToken;
             this.SerializedTokenCache = timeline.SerializedTokenCache.Select(a => (byte)a).ToArray();
             this.SerializedTokenCacheFormat = timeline.SerializedTokenCacheFormat;
+        }
+
+        public void SetTimelineOptions(ExchangeCalendarTimeline timeline)
+        {
+            timeline.AccessToken = this.AccessToken;
+            timeline.ValidUntilUtc = this.ValidUntilUtc.FormatIso8601();
+            timeline.SerializedTokenCache = this.SerializedTokenCache.Select(b => (int)b).ToArray();
+            timeline.SerializedTokenCacheFormat = this.SerializedTokenCacheFormat;
         }
 
         internal DateTimeOffset ValidUntilUtc { get; private set; }

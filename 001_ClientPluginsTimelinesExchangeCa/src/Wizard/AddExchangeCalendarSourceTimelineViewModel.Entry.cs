@@ -1,6 +1,4 @@
 using System;
-using System.Linq;
-using Finkit.ManicTime.Shared.Helpers;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 {
@@ -19,10 +17,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 			timeline.DisplayName = Title;
 			timeline.UpdateInterval = TimeSpan.FromSeconds(int.Parse(UpdateInterval));
 			timeline.Color = GetTimelineColor();
-			timeline.AccessToken = _credentials.AccessToken;
-			timeline.ValidUntilUtc = _credentials.ValidUntilUtc.FormatIso8601();
-			timeline.SerializedTokenCache = _credentials.SerializedTokenCache?.Select(b => (int)b).ToArray();
-			timeline.SerializedTokenCacheFormat = _credentials.SerializedTokenCacheFormat;
+			_credentials.SetTimelineOptions(timeline);
 
 			if (base.State.EditedTimeline == null)
 			{
