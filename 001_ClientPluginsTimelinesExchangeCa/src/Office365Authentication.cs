@@ -26,7 +26,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             const string redirectUri = "http://localhost";
             string[] scopes = { "Calendars.Read" };
 
-            IPublicClientApplication pca = PublicClientApplicationBuilder.Create(authority).WithRedirectUri(redirectUri).Build();
+            IPublicClientApplication pca = PublicClientApplicationBuilder.Create(Office365Settings.ClientId).WithAuthority(authority).WithRedirectUri(redirectUri).Build();
             pca.UserTokenCache.SetAfterAccess(this.BeforeCacheAccessWriteAndRead);
             AuthenticationResult authResult = await pca.AcquireTokenInteractive(scopes).ExecuteAsync();
             this.m_GlobalCredentials.SetGlobalCredentials(authResult, this.m_TokenCache, MsalV3FormatIdentifier);
@@ -48,7 +48,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 }
                 else
                 {
-                    IPublicClientApplication pca = PublicClientApplicationBuilder.Create(authority).WithRedirectUri(redirectUri).Build();
+                    IPublicClientApplication pca = PublicClientApplicationBuilder.Create(Office365Settings.ClientId).WithAuthority(authority).WithRedirectUri(redirectUri).Build();
 
                     pca.UserTokenCache.SetBeforeAccess(this.BeforeCacheAccessRead);
 
@@ -68,6 +68,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             catch (Exception ex)
             {
                 ApplicationLog.WriteError(ex);
+                throw;
             }
         }
 

@@ -59,6 +59,9 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
     public static class Office365Settings
     {
+        /// <summary>The host's Office 365 sign-in client (application id): setting OFFICE365_CLIENT_ID.</summary>
+        public static string ClientId => Environment.GetEnvironmentVariable("OFFICE365_CLIENT_ID") ?? "";
+
         /// <summary>The calendar events address: setting OFFICE365_EVENTS_URL, default the Outlook REST calendar view.</summary>
         public static string Office365Events =>
             Environment.GetEnvironmentVariable("OFFICE365_EVENTS_URL") ?? "https://outlook.office.com/api/v2.0/me/calendarview";

@@ -32,7 +32,7 @@ public class ExchangeCalendarTests
     /// <summary>An MSAL v3 token cache holding the access token for the client id the part signs in with.</summary>
     private static byte[] MsalTokenCache()
     {
-        const string client = "https://login.microsoftonline.com/common", env = "login.microsoftonline.com";
+        const string client = Office365ClientId, env = "login.microsoftonline.com";
         const string tenant = "00000000-0000-0000-0000-0000000000aa", home = "00000000-0000-0000-0000-000000000001." + tenant;
         var expires = new DateTimeOffset(2030, 1, 1, 0, 0, 0, TimeSpan.Zero).ToUnixTimeSeconds();
         return Encoding.UTF8.GetBytes("""

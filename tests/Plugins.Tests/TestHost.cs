@@ -15,6 +15,7 @@ public static class TestHost
         SocketPort = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
         Environment.SetEnvironmentVariable("PLUGINS_SOCKET_PORT", SocketPort.ToString());
+        Environment.SetEnvironmentVariable("OFFICE365_CLIENT_ID", Office365ClientId);
         Environment.SetEnvironmentVariable("GOOGLE_CALENDAR_CLIENT_ID", "client-1");
         Environment.SetEnvironmentVariable("GOOGLE_CALENDAR_CLIENT_SECRET", "secret-1");
         // Part 007's per-user folder lies under the Internet cache, which has no path here: the working directory.
@@ -25,6 +26,8 @@ public static class TestHost
     });
 
     public static PluginHost Instance => host.Value;
+
+    public const string Office365ClientId = "00000000-0000-0000-0000-00000000c1d1";
 
     public static int SocketPort { get; private set; }
 

@@ -15,7 +15,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.LegacyApi
             var endpointRequestor = new Uri(Office365Settings.ExchangeWebServices);
             var serviceBinding = new BasicHttpBinding() { Security = { Mode = BasicHttpSecurityMode.Transport, Transport = { ClientCredentialType = HttpClientCredentialType.Basic } } };
             var ewsRequestor = new EndpointAddress(endpointRequestor);
-            var client = new ExchangeServicePortTypeClient(serviceBinding, ewsRequestor);
+            using var client = new ExchangeServicePortTypeClient(serviceBinding, ewsRequestor);
 
             client.ClientCredentials.UserName.UserName = username;
             client.ClientCredentials.UserName.Password = password;
