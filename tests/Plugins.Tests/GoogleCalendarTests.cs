@@ -45,4 +45,22 @@ public class GoogleCalendarTests
 
         Assert.Equal(("Dentist", "Home", 0x7BD148), (activity.DisplayName, activity.Group.DisplayName, activity.Group.Color));
     }
+
+    [Fact]
+    public void EditingWhileOfflineShowsTheErrorInTheWizard()
+    {
+        var timeline = TimelineShowing("work@example.org");
+        var online = Environment.GetEnvironmentVariable("GOOGLE_CALENDAR_BASE_URI");
+        Environment.SetEnvironmentVariable("GOOGLE_CALENDAR_BASE_URI", "http://127.0.0.1:1/google/calendar/v3/");
+        try
+        {
+            var wizard = Instance.EditTimeline(timeline);
+
+            Assert.IsType<HttpRequestException>(wizard.GetType().GetProperty("Error").GetValue(wizard));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("GOOGLE_CALENDAR_BASE_URI", online);
+        }
+    }
 }

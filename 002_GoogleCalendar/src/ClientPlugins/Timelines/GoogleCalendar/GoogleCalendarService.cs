@@ -36,7 +36,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
         {
             var credentials = await GetCredentialsAsync(timelineKey, CancellationToken.None);
           
-            var service = new CalendarService(new BaseClientService.Initializer
+            using var service = new CalendarService(new BaseClientService.Initializer
             {
                 HttpClientInitializer = credentials,
                 ApplicationName = BusinessLogic.Client.Name,
@@ -78,7 +78,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 
             var credentials = await GetCredentialsAsync(timelineKey, CancellationToken.None);
 
-            var service = new CalendarService(new BaseClientService.Initializer
+            using var service = new CalendarService(new BaseClientService.Initializer
             {
                 HttpClientInitializer = credentials,
                 ApplicationName = BusinessLogic.Client.Name,
@@ -117,6 +117,13 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 eventsListRequest.SingleEvents = true;
 
                 var eventsList = await eventsListRequest.ExecuteAsync();
+                while (eventsList.NextPageToken != null)
+                {
+                    eventsListRequest.PageToken = eventsList.NextPageToken;
+                    var nextPage = await eventsListRequest.ExecuteAsync();
+                    nextPage.Items = eventsList.Items.Concat(nextPage.Items).ToList();
+                    eventsList = nextPage;
+                }
 
             return eventsList;
         }

@@ -126,7 +126,14 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 			{
 				Title = string.IsNullOrEmpty(State.EditedTimeline.DisplayName) ? Translation.Current["ClientPlugins.Timelines.GoogleCalendar.007"] : State.EditedTimeline.DisplayName;
 
-				await GetCalendarListAsync();
+				try
+				{
+					await GetCalendarListAsync();
+				}
+				catch (Exception exception)
+				{
+					Error = exception;
+				}
 			}
 
 			AuthorizeCommand.CanExecute = isNewTimeline;
@@ -136,6 +143,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 		{
 			try
 			{
+				error = null;
 				IsRefreshing = true;
 				ShowCancelButton = true;
 				cts = new CancellationTokenSource();
@@ -158,7 +166,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
 			try
 			{
-				await GetCalendarListAsync();
+				if (userCredential != null)
+					await GetCalendarListAsync();
 			}
 			catch (Exception exception)
 			{
@@ -222,11 +231,11 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 			timeline.DisplayName = string.IsNullOrEmpty(Title) ? Translation.Current["ClientPlugins.Timelines.GoogleCalendar.008"] : Title;
 			timeline.UpdateInterval = TimeSpan.FromMinutes(5);
 
-			var checkedCalendarList = CalendarList.Where(l => l.IsChecked).ToArray();
+			var checkedCalendarList = (CalendarList ?? new GoogleCalendarListItem[0]).Where(l => l.IsChecked).ToArray();
 
 			if (checkedCalendarList.Any() == false)
 			{
-				Error = new ArgumentException("ClientPlugins.Timelines.GoogleCalendar.010");
+				Error = new ArgumentException(Translation.Current["ClientPlugins.Timelines.GoogleCalendar.010"]);
 				ConnectionStatusVisible = true;
 				return false;
 			}
