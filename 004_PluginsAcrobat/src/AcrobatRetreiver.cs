@@ -58,10 +58,12 @@ namespace Plugins.Acrobat
                 if(value != null)
                 {
                     string documentPath = value.ToString();
-                    if(documentPath.StartsWith(@"/c/"))
+                    if(documentPath.StartsWith(@"/"))
                     {
-                        // Convert "/c/Path" to "c:/Path"
-                        documentPath = documentPath.Substring(1, 1) + ":" + documentPath.Substring(2);
+                        // Convert "/c/Path" to "c:/Path", and "/server/share/Path" to "//server/share/Path"
+                        documentPath = documentPath.IndexOf('/', 1) == 2
+                            ? documentPath.Substring(1, 1) + ":" + documentPath.Substring(2)
+                            : "/" + documentPath;
 
                         // Convert "/" to "\"
                         documentPath = documentPath.Replace('/', '\\');
@@ -108,7 +110,7 @@ namespace Plugins.Acrobat
 
         private static object InvokeComMethod(object comObject, string methodName, BindingFlags flags, params object[] args)
         {
-            return comObject.GetType().InvokeMember(
+            return comObject?.GetType().InvokeMember(
                 methodName,
                 flags,
                 null,
