@@ -119,7 +119,8 @@ public class CustomTitleFileWatcher
     {
         if (string.Compare(e.OldFullPath, directoryName, StringComparison.OrdinalIgnoreCase) == 0 && File.Exists(Path.Combine(e.FullPath, fileName)) ||
             string.Compare(e.FullPath, directoryName, StringComparison.OrdinalIgnoreCase) == 0 && File.Exists(Path.Combine(e.FullPath, fileName)) ||
-            string.Compare(e.OldFullPath, oldFile, StringComparison.OrdinalIgnoreCase) == 0)
+            string.Compare(e.OldFullPath, oldFile, StringComparison.OrdinalIgnoreCase) == 0 ||
+            string.Compare(e.FullPath, oldFile, StringComparison.OrdinalIgnoreCase) == 0)
         {
             InvokeChanged();
         }

@@ -160,7 +160,7 @@ namespace Plugins.CustomTitle
 			}
 
 			var automaticDestinationPath = Path.Combine(Environment
-				.GetFolderPath(Environment.SpecialFolder.InternetCache), "ManicTime", "Plugins", "CustomTitle", "Source");
+				.GetFolderPath(Environment.SpecialFolder.Recent), "AutomaticDestinations");
 
 			var directory = new DirectoryInfo(automaticDestinationPath);
 			var fileInfos = directory.GetFiles("*.automaticDestinations-ms");

@@ -74,12 +74,18 @@ public class CustomTitleTests
         File.AppendAllText(SettingsFile, "wiki\t^(.*?) - Wiki$" + Environment.NewLine);
 
         Assert.Equal("Home", Find(App("wiki", 5, "Home - Wiki"))?.DocumentGroupName);
+
+        // An editor that saves by renaming a temporary file onto the rules file.
+        File.WriteAllText(SettingsFile + ".tmp", File.ReadAllText(SettingsFile) + "blog\t^(.*?) - Blog$" + Environment.NewLine);
+        File.Move(SettingsFile + ".tmp", SettingsFile, overwrite: true);
+
+        Assert.Equal("Draft", Find(App("blog", 5, "Draft - Blog"))?.DocumentGroupName);
     }
 
     [Fact]
     public void JumpListResolvesTheFullPath()
     {
-        var source = Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(SettingsFile), "Source")).FullName;
+        var source = Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Recent), "AutomaticDestinations")).FullName;
         WriteJumpList(Path.Combine(source, "9b9cdc69c1c24e2c.automaticDestinations-ms"), "/work/other.txt", "/work/plan.txt");
 
         var document = Find(App("notepad", 6, "plan.txt - Notepad"));
@@ -90,7 +96,7 @@ public class CustomTitleTests
     [Fact]
     public void TitleResultIsKeptForTheWindowOnceTheJumpListTriesAreUsedUp()
     {
-        var source = Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(SettingsFile), "Source")).FullName;
+        var source = Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Recent), "AutomaticDestinations")).FullName;
         var window = App("notepad", 9, "notes.txt - Notepad");
         for (var tries = 0; tries < 3; tries++)
             Assert.Equal("notes.txt", Find(window).DocumentName);
