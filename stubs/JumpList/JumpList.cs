@@ -1,5 +1,5 @@
-// Stand-in for the jump-list library part 007 uses (not served by the registry): reads the DestList stream of
-// *.automaticDestinations-ms files (OLE compound files) through OpenMcdf. Only the members 007 calls.
+// Stand-in for the jump-list library Plugins.CustomTitle uses (not served by the registry): reads the DestList stream of
+// *.automaticDestinations-ms files (OLE compound files) through OpenMcdf. Only the members Plugins.CustomTitle calls.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -18,7 +18,7 @@ public static class TestHost
         Environment.SetEnvironmentVariable("OFFICE365_CLIENT_ID", Office365ClientId);
         Environment.SetEnvironmentVariable("GOOGLE_CALENDAR_CLIENT_ID", "client-1");
         Environment.SetEnvironmentVariable("GOOGLE_CALENDAR_CLIENT_SECRET", "secret-1");
-        // Part 007's per-user folder lies under the Internet cache, which has no path here: the working directory.
+        // Plugins.CustomTitle's per-user folder lies under the Internet cache, which has no path here: the working directory.
         Environment.CurrentDirectory = Directory.CreateTempSubdirectory("plugin-tests").FullName;
         var loaded = new PluginHost();
         loaded.LoadFrom(AppContext.BaseDirectory, Environment.CurrentDirectory);
