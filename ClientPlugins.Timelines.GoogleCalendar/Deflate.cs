@@ -98,7 +98,7 @@ internal sealed class Deflate
 			else if (blockType == 8)
 			{
 				storedRemaining = 0;
-				trees = DeflateTables.jf;
+				trees = DeflateTables.FixedTrees;
 				blockDone = false;
 			}
 			else if (blockType == 4)
@@ -107,7 +107,7 @@ internal sealed class Deflate
 				HuffmanTable[] distanceTable;
 				ReadDynamicTables(reader, out literalTable, out distanceTable);
 				storedRemaining = 0;
-				trees = DeflateTables.jl(literalTable, distanceTable);
+				trees = DeflateTables.BuildTrees(literalTable, distanceTable);
 				blockDone = false;
 			}
 			blockEnd = reader.BitPosition;
@@ -223,7 +223,7 @@ internal sealed class Deflate
 		{
 			int baseLength;
 			int extraBits;
-			DeflateTables.jl(symbol, out baseLength, out extraBits);
+			DeflateTables.GetLengthBase(symbol, out baseLength, out extraBits);
 			if (extraBits > 0)
 			{
 				return baseLength + reader.ReadBits(extraBits);
@@ -234,8 +234,8 @@ internal sealed class Deflate
 		private static int DecodeDistance(BitReader reader, HuffmanNode tree)
 		{
 			int code = DecodeSymbol(reader, tree);
-			int baseDistance = DeflateTables.jj[code];
-			int extraBits = DeflateTables.jk[code];
+			int baseDistance = DeflateTables.DistanceBases[code];
+			int extraBits = DeflateTables.DistanceExtraBits[code];
 			if (extraBits <= 0)
 			{
 				return baseDistance;
@@ -249,26 +249,26 @@ internal sealed class Deflate
 			int literalCount = reader.ReadBits(5) + 257;
 			int distanceCount = reader.ReadBits(5) + 1;
 			int codeLengthCount = reader.ReadBits(4) + 4;
-			int[] order = DeflateTables.jg;
+			int[] order = DeflateTables.CodeLengthOrder;
 			int[] codeLengths = new int[19];
 			for (int i = 0; i < codeLengthCount; i++)
 			{
 				codeLengths[order[i]] = reader.ReadBits(3);
 			}
-			HuffmanNode codeTree = DeflateTables.ly(DeflateTables.jl(codeLengths));
+			HuffmanNode codeTree = DeflateTables.BuildTree(DeflateTables.BuildTable(codeLengths));
 			int[] lengths = ReadCodeLengths(reader, codeTree, literalCount + distanceCount);
 			literalTable = new HuffmanTable[literalCount];
 			for (int j = 0; j < literalCount; j++)
 			{
-				literalTable[j].jx = lengths[j];
+				literalTable[j].CodeLength = lengths[j];
 			}
-			DeflateTables.jl(literalTable);
+			DeflateTables.AssignCodes(literalTable);
 			distanceTable = new HuffmanTable[distanceCount];
 			for (int k = 0; k < distanceCount; k++)
 			{
-				distanceTable[k].jx = lengths[k + literalCount];
+				distanceTable[k].CodeLength = lengths[k + literalCount];
 			}
-			DeflateTables.jl(distanceTable);
+			DeflateTables.AssignCodes(distanceTable);
 		}
 
 		private static int[] ReadCodeLengths(BitReader reader, HuffmanNode tree, int count)
