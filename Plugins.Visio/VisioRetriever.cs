@@ -13,7 +13,7 @@ namespace Plugins.Visio
     public class VisioRetriever : DocumentRetreiverBase
     {
         private const uint RPC_E_SERVERCALL_RETRYLATER = 0x8001010A;
-        private readonly Dictionary<string, DocumentInfo> _cachedApplication = new Dictionary<string, DocumentInfo>();
+        private readonly Dictionary<string, DocumentInfo> _cachedDocuments = new Dictionary<string, DocumentInfo>();
 
         /// <summary>
         /// <para>
@@ -39,11 +39,11 @@ namespace Plugins.Visio
         {
             try
             {
-                return _cachedApplication[application.WindowTitle] = GetDocumentInfo();
+                return _cachedDocuments[application.WindowTitle] = GetDocumentInfo();
             }
             catch (COMException ex) when ((uint)ex.ErrorCode == RPC_E_SERVERCALL_RETRYLATER)
             {
-                return _cachedApplication.GetValueOrDefault(application.WindowTitle);
+                return _cachedDocuments.GetValueOrDefault(application.WindowTitle);
             }
         }
 
@@ -51,13 +51,13 @@ namespace Plugins.Visio
         {
             DocumentInfo documentInfo = null;
             
-            dynamic objExcel = null;
+            dynamic visio = null;
             try
             {
-                objExcel = MarshalEx.GetActiveObject("Visio.Application");
+                visio = MarshalEx.GetActiveObject("Visio.Application");
 
                 dynamic name = ReflectionDynamicWrapperExtension.AsReflectionDynamic(
-                    ReflectionDynamicWrapperExtension.AsReflectionDynamic(objExcel).ActiveDocument).FullName;
+                    ReflectionDynamicWrapperExtension.AsReflectionDynamic(visio).ActiveDocument).FullName;
                 
                 if (string.IsNullOrEmpty(name))
                     return null;
@@ -70,8 +70,8 @@ namespace Plugins.Visio
             }
             finally
             {
-                if (objExcel != null)
-                    Marshal.FinalReleaseComObject(objExcel);
+                if (visio != null)
+                    Marshal.FinalReleaseComObject(visio);
             }
 
             return documentInfo;
