@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Threading;
 using Finkit.ManicTime.Shared.Logging;
 
 namespace Plugins.CustomTitle;
@@ -9,55 +8,23 @@ public class CustomTitleFileWatcher
 {
     public CustomTitleFileWatcher(string path)
     {
-        item = new object();
-        changed = delegate
-        {
-        };
-        oldFile = path;
+        filePath = path;
         fileName = Path.GetFileName(path);
         directoryName = Path.GetDirectoryName(path);
-        destination = Path.GetDirectoryName(directoryName);
+        parentDirectoryName = Path.GetDirectoryName(directoryName);
     }
 
-    public event EventHandler Changed
-    {
-        add
-        {
-            EventHandler eventHandler = changed;
-            EventHandler eventHandler2;
-
-            do
-            {
-                eventHandler2 = eventHandler;
-                EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
-                eventHandler = Interlocked.CompareExchange(ref changed, value2, eventHandler2);
-            }
-            while (eventHandler != eventHandler2);
-        }
-        remove
-        {
-            EventHandler eventHandler = changed;
-            EventHandler eventHandler2;
-
-            do
-            {
-                eventHandler2 = eventHandler;
-                EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
-                eventHandler = Interlocked.CompareExchange(ref changed, value2, eventHandler2);
-            }
-            while (eventHandler != eventHandler2);
-        }
-    }
+    public event EventHandler Changed = delegate { };
 
     public void Start()
     {
-        lock (item)
+        lock (syncRoot)
         {
             try
             {
                 Stop();
-                directoryWatcher = new FileSystemWatcher(destination, fileName);
-                subDirectoryWatcher = new FileSystemWatcher(destination);
+                directoryWatcher = new FileSystemWatcher(parentDirectoryName, fileName);
+                subDirectoryWatcher = new FileSystemWatcher(parentDirectoryName);
 
                 subDirectoryWatcher.Renamed += OnRenamed;
                 directoryWatcher.Renamed += OnRenamed;
@@ -81,7 +48,7 @@ public class CustomTitleFileWatcher
 
     public void Stop()
     {
-        lock (item)
+        lock (syncRoot)
         {
             if (directoryWatcher != null)
             {
@@ -106,9 +73,9 @@ public class CustomTitleFileWatcher
 
     private void OnChanged(object source, FileSystemEventArgs e)
     {
-        lock (item)
+        lock (syncRoot)
         {
-            if (directoryWatcher != null && string.Compare(e.FullPath, oldFile, StringComparison.OrdinalIgnoreCase) == 0)
+            if (directoryWatcher != null && string.Compare(e.FullPath, filePath, StringComparison.OrdinalIgnoreCase) == 0)
             {
                 InvokeChanged();
             }
@@ -119,8 +86,8 @@ public class CustomTitleFileWatcher
     {
         if (string.Compare(e.OldFullPath, directoryName, StringComparison.OrdinalIgnoreCase) == 0 && File.Exists(Path.Combine(e.FullPath, fileName)) ||
             string.Compare(e.FullPath, directoryName, StringComparison.OrdinalIgnoreCase) == 0 && File.Exists(Path.Combine(e.FullPath, fileName)) ||
-            string.Compare(e.OldFullPath, oldFile, StringComparison.OrdinalIgnoreCase) == 0 ||
-            string.Compare(e.FullPath, oldFile, StringComparison.OrdinalIgnoreCase) == 0)
+            string.Compare(e.OldFullPath, filePath, StringComparison.OrdinalIgnoreCase) == 0 ||
+            string.Compare(e.FullPath, filePath, StringComparison.OrdinalIgnoreCase) == 0)
         {
             InvokeChanged();
         }
@@ -128,22 +95,20 @@ public class CustomTitleFileWatcher
 
     private void InvokeChanged()
     {
-        changed(this, EventArgs.Empty);
+        Changed(this, EventArgs.Empty);
     }
 
-    private readonly object item;
-
-    private EventHandler changed;
+    private readonly object syncRoot = new object();
 
     private FileSystemWatcher directoryWatcher;
 
     private FileSystemWatcher subDirectoryWatcher;
 
-    private readonly string oldFile;
+    private readonly string filePath;
 
     private readonly string fileName;
 
     private readonly string directoryName;
 
-    private readonly string destination;
+    private readonly string parentDirectoryName;
 }

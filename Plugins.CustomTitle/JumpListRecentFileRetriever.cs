@@ -150,12 +150,12 @@ namespace Plugins.CustomTitle
 			}
 		}
 
-		private JumpListRecentFileRetriever.RecentFileEntry[] GetRecentFiles(string sourceFile)
+		private RecentFileEntry[] GetRecentFiles(string sourceFile)
 		{
 			if (sourceFile != null)
 			{
 				var fileInfo = new FileInfo(sourceFile);
-				var entry = JumpListRecentFileRetriever.RecentFileEntry.FromFile(sourceFile, fileInfo.LastWriteTime);
+				var entry = RecentFileEntry.FromFile(sourceFile, fileInfo.LastWriteTime);
 				return new[] { entry };
 			}
 
@@ -166,7 +166,7 @@ namespace Plugins.CustomTitle
 			var fileInfos = directory.GetFiles("*.automaticDestinations-ms");
 
 			return fileInfos
-				.Select(file => JumpListRecentFileRetriever.RecentFileEntry.FromFile(file.FullName, file.LastWriteTime))
+				.Select(file => RecentFileEntry.FromFile(file.FullName, file.LastWriteTime))
 				.Where(this.IsRelevant)
 				.ToArray();
 		}
@@ -207,7 +207,7 @@ namespace Plugins.CustomTitle
 			return destination.Timestamp < DateTime.Today.Subtract(maxAge);
 		}
 
-		private bool IsRelevant(JumpListRecentFileRetriever.RecentFileEntry entry)
+		private bool IsRelevant(RecentFileEntry entry)
 		{
 			return entry.LastWriteTime > DateTime.Today.Subtract(maxAge) &&
 				excludedKeys.Contains(entry.Key) == false;
@@ -232,10 +232,10 @@ namespace Plugins.CustomTitle
 				this.lastWriteTime = lastWriteTime;
 			}
 
-			public static JumpListRecentFileRetriever.RecentFileEntry FromFile(string filePath, DateTime lastWriteTime)
+			public static RecentFileEntry FromFile(string filePath, DateTime lastWriteTime)
 			{
 				var key = Path.GetFileNameWithoutExtension(filePath);
-				return new JumpListRecentFileRetriever.RecentFileEntry(filePath, key, lastWriteTime);
+				return new RecentFileEntry(filePath, key, lastWriteTime);
 			}
 		}
 	}
