@@ -43,13 +43,13 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
             var exchService = GetExchangeService();
 
-            var currentStartTime = ManicTimeDateTimeHelper.GetDateTimeFromDate(endDate).Add(new TimeSpan(23, 59, 59));
-            var currentEndTime = ManicTimeDateTimeHelper.GetDateTimeFromDate(startDate);
+            var currentEndTime = ManicTimeDateTimeHelper.GetDateTimeFromDate(endDate).Add(new TimeSpan(23, 59, 59));
+            var currentStartTime = ManicTimeDateTimeHelper.GetDateTimeFromDate(startDate);
 
             if (exchService == null)
                 yield break;
 
-            var items = office365CalenderService.GetAppointmentsSortedByUpdateDate(exchService, currentEndTime, currentStartTime, null);
+            var items = office365CalenderService.GetAppointmentsSortedByUpdateDate(exchService, currentStartTime, currentEndTime, null);
 
             items = items.OrderByDescending(a => a.EndTime);
             foreach (var item in items)

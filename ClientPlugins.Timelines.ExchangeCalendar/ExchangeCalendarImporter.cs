@@ -32,10 +32,10 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
 			if (timeline.AccessToken != null)
 			{
-				var calendarItems2 = office365CalenderService
+				var office365CalendarItems = office365CalenderService
 					.GetCalendarItems(from, to, timeline).Result;
 
-				return ToActivities(getNewActivity, getNewGroup, calendarItems2, from, to, dayStartShift);
+				return ToActivities(getNewActivity, getNewGroup, office365CalendarItems, from, to, dayStartShift);
 			}
 
 			throw new Exception(

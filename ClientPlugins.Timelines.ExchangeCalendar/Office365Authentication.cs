@@ -27,7 +27,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             string[] scopes = { "Calendars.Read" };
 
             IPublicClientApplication pca = PublicClientApplicationBuilder.Create(Office365Settings.ClientId).WithAuthority(authority).WithRedirectUri(redirectUri).Build();
-            pca.UserTokenCache.SetAfterAccess(this.BeforeCacheAccessWriteAndRead);
+            pca.UserTokenCache.SetAfterAccess(this.AfterCacheAccessWrite);
             AuthenticationResult authResult = await pca.AcquireTokenInteractive(scopes).ExecuteAsync();
             this.m_GlobalCredentials.SetGlobalCredentials(authResult, this.m_TokenCache, MsalV3FormatIdentifier);
         }
@@ -54,7 +54,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
                     IEnumerable<IAccount> accounts = (await pca.GetAccountsAsync().ConfigureAwait(false));
 
-                    pca.UserTokenCache.SetAfterAccess(this.BeforeCacheAccessWriteAndRead);
+                    pca.UserTokenCache.SetAfterAccess(this.AfterCacheAccessWrite);
 
                     AuthenticationResult authResult = await pca.AcquireTokenSilent(scopes, accounts.FirstOrDefault()).ExecuteAsync();
                     this.m_GlobalCredentials.SetGlobalCredentials(authResult, this.m_TokenCache, MsalV3FormatIdentifier);
@@ -96,7 +96,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             }
         }
 
-        private void BeforeCacheAccessWriteAndRead(TokenCacheNotificationArgs args)
+        private void AfterCacheAccessWrite(TokenCacheNotificationArgs args)
         {
             if (args.HasStateChanged)
             {

@@ -27,7 +27,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 
 		private readonly Finkit.ManicTime.Shared.AppSettings.GlobalAppSettings _globalAppSettings;
 
-		private bool _includeHostFolderName;
+		private bool _isEditingTimeline;
 
 		private DelegateCommand _testConnectionCommand;
 
@@ -171,7 +171,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 				{
 					_credentials.SetGlobalCredentialsFromTimelineOptions(exchangeCalendarTimeline);
 				}
-				this._includeHostFolderName = true;
+				this._isEditingTimeline = true;
 
 				TestConnection();
 			}
@@ -183,8 +183,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 			{
 				this.Error = null;
 				this.ConnectionStatusVisible = false;
-				await _authentication.RefreshTokenSilentlyAsync(!_includeHostFolderName).ConfigureAwait(false);
-				var result = await _service.GetCalendarItems(Clock.Now().Date, Clock.Now().Date, null);
+				await _authentication.RefreshTokenSilentlyAsync(!_isEditingTimeline).ConfigureAwait(false);
+				await _service.GetCalendarItems(Clock.Now().Date, Clock.Now().Date, null);
 				this.IsAuthSuccess = true;
 			}
 			catch (Exception ex)
@@ -198,7 +198,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 
 		public override Task<bool> CanMoveToNextPage()
 		{
-			return Task.Run<bool>(new Func<bool>(this.ValidatePage));
+			return Task.Run(this.ValidatePage);
 		}
 
 		private int GetTimelineColor()
@@ -226,8 +226,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 
 		private bool ValidatePage()
 		{
-			bool result = Application.Current.Dispatcher.Invoke(new Func<bool>(this.ValidatePageInternal));
-			return result;
+			return Application.Current.Dispatcher.Invoke(this.ValidatePageInternal);
 		}
 
 		private bool ValidatePageInternal()
@@ -236,8 +235,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 			{
 				this.UpdateInterval = "1";
 			}
-			int num;
-			if (!int.TryParse(this.UpdateInterval, out num))
+			if (!int.TryParse(this.UpdateInterval, out _))
 			{
 				this.UpdateInterval = "1";
 			}
