@@ -71,37 +71,37 @@ public partial class DocumentSocketServer
             GetDocumentInfo(documentMetadata);
     }
 
-    private static DocumentInfo GetDocumentInfo(BrowserMessage e)
+    private static DocumentInfo GetDocumentInfo(BrowserMessage message)
     {
-        if (e.DocumentType is null)
+        if (message.DocumentType is null)
         {
-            return GetMedia(e);
+            return GetMedia(message);
         }
 
-        var document = e.DocumentName ?? GetUrl(e.Document, e.DocumentType);
+        var document = message.DocumentName ?? GetUrl(message.Document, message.DocumentType);
 
         if (document is null)
         {
             return null;                            
         }
 
-        var metadata = e.DocumentGroup ?? GetDocumentName(document, e.DocumentType);
+        var documentGroup = message.DocumentGroup ?? GetDocumentGroupName(document, message.DocumentType);
 
         return new DocumentInfo
         {
-            DocumentGroupName = metadata,
+            DocumentGroupName = documentGroup,
             DocumentName = document,
-            DocumentType = e.DocumentType,
-            Title = e.Title
+            DocumentType = message.DocumentType,
+            Title = message.Title
         };
     }
 
-    private static DocumentInfo GetMedia(BrowserMessage e)
+    private static DocumentInfo GetMedia(BrowserMessage message)
     {
-        e.Document = e.Url;
-        e.DocumentType = "media";
+        message.Document = message.Url;
+        message.DocumentType = "media";
 
-        return GetDocumentInfo(e);
+        return GetDocumentInfo(message);
     }
 
     private static string GetUrl(string document, string documentType)
@@ -118,7 +118,7 @@ public partial class DocumentSocketServer
         return document;
     }
 
-    private static string GetDocumentName(string document, string documentType)
+    private static string GetDocumentGroupName(string document, string documentType)
     {
         var isStringUrl = documentType == "url";
 
@@ -149,9 +149,7 @@ public partial class DocumentSocketServer
 
     private static BrowserMessage GetDocumentMetadata(string processName, int? processId)
     {
-        var e = DocumentCacheById.GetValueOrDefault(processId) 
+        return DocumentCacheById.GetValueOrDefault(processId) 
                 ?? DocumentCacheByProcessName.GetValueOrDefault((_mapProcessNames.GetValueOrDefault(processName.ToLower())?.ToLower()) ?? processName.ToLower());
-        
-        return e;
     }
 }
