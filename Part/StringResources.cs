@@ -50,5 +50,5 @@ internal sealed class StringResources
 		}
 	}
 
-	private delegate string StringDecoder(int p0);
+	private delegate string StringDecoder(int key);
 }

@@ -21,7 +21,7 @@ internal class EmbeddedData{
 	}
 
 	public static Array DeserializeArray(byte[] data) {
-		Stream stream = StreamHelper.Unwrap((Stream)(new MemoryStream(data)));
+		Stream stream = StreamHelper.Unwrap(new MemoryStream(data));
 
 		Array result;
 		try {
